@@ -4,6 +4,8 @@ using JiwaTransactionProcessor.DrateVex;
 using JiwaTransactionProcessor.Config;
 using log4net;
 using System;
+using System.Collections.Generic;
+using System.IO;
 
 namespace JiwaTransactionProcessor
 {
@@ -50,6 +52,33 @@ namespace JiwaTransactionProcessor
                 // the caller.
                 throw new Exception("Could not start JIWA.\n Error:" + ex.Message);
             };
+        }
+
+        /// <summary>
+        /// Logs the request's lines to AppSettings.TransactionDataFile, then hands them to the
+        /// processor named by the request type. An unknown type throws, so the caller gets the
+        /// message.
+        /// </summary>
+        internal void ProcessRequest(string request, string company, string user, string order, IList<LineTransaction> lines)
+        {
+            var data = string.Format("{0} REQUEST: {1} Order: {2} User: {3}", DateTime.Now, request, order, user) + Environment.NewLine;
+            foreach (var line in lines)
+                data += line.ToString() + Environment.NewLine;
+            File.AppendAllText(AppSettings.TransactionDataFile, data);
+
+            IRequestProcessor processor;
+            switch (request)
+            {
+                case "Dispatch": processor = new DispatchProcessor(); break;
+                case "PutAway": processor = new PutAwayProcessor(); break;
+                case "Receive": processor = new ReceiveProcessor(); break;
+                case "StockAdjust": processor = new StockAdjustProcessor(); break;
+                case "StockTake": processor = new StockTakeProcessor(); break;
+                case "Transfer": processor = new TransferProcessor(); break;
+                default: throw new Exception("Unknown request type: " + request);
+            }
+            processor.Initialise(App);
+            processor.Process(company, user, order, lines);
         }
 
         internal void Stop()

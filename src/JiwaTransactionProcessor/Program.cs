@@ -26,7 +26,7 @@ namespace JiwaTransactionProcessor
                 (regKey.GetValue("Path", "") as string) == "")
             {
                 MessageBox.Show("The program was unable to find required Jiwa 7 software on this computer.\n" +
-                    " his software can only work on computers where Jiwa 7 is installed.",
+                    " This software can only work on computers where Jiwa 7 is installed.",
                                 Config.AppInfo.Product,
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Error,

@@ -8,21 +8,9 @@ using System.Collections.Specialized;
 namespace JiwaTransactionProcessor.Config
 {
     /// <summary>
-    /// Minimal key/value store used by BaseSettings. Values are strings, and null means the key is
-    /// absent.
-    /// </summary>
-    public interface IKeyValueStoreProvider
-    {
-        
-        String ReadValue(String section, String name);
-        void WriteValue(String section, String name, String value);
-        void Save();
-    }
-    
-    /// <summary>
     /// Represents a ini (aka configuration) file, for ini-file API substitution.
     /// </summary>
-    public class IniFileLight : IKeyValueStoreProvider
+    public class IniLight : IKeyValueStoreProvider
     {
         class IniWriter : IDisposable
         {
@@ -86,7 +74,7 @@ namespace JiwaTransactionProcessor.Config
         /// Object constructor public prototype
         /// </summary>
         /// <param name="file">Path and name of ini file to use (create new one if not exist)</param>
-        public IniFileLight(String file)
+        public IniLight(String file)
         {
             // A null or empty name falls back to a new GUID-named file in the current directory.
             // The path is made absolute so later saves go to the same file.

@@ -17,7 +17,7 @@ namespace JiwaTransactionProcessor.DrateVex
                                    IItemQuantity,
                                    IPickEntryDetails
     {
-        public IPick Clone() { return null; }
+        public IPick Clone() { return (IPick)MemberwiseClone(); }
 
         public int SysId { get; set; }
         public string OrderSysId { get; set; }

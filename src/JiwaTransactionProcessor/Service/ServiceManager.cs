@@ -49,7 +49,14 @@ namespace JiwaTransactionProcessor.Service
                 binding.SendTimeout = new TimeSpan(0, 10, 0);
                 smb.HttpGetEnabled = true;
     
-                smb.MetadataExporter.PolicyVersion = System.ServiceModel.Description.PolicyVersion.Policy15;
+                try
+                {
+                    SetPolicyVersion(smb);
+                }
+                catch (MissingMethodException)
+                {
+                    // Mono's MetadataExporter has no PolicyVersion setter.
+                }
                 _serviceHost.Description.Behaviors.Add(smb);
                 _serviceHost.AddServiceEndpoint(typeof(IJiwaTransaction), binding, baseAddress);
                 _serviceHost.Open();
@@ -64,6 +71,13 @@ namespace JiwaTransactionProcessor.Service
 
                 throw new Exception("Could not initialise service. Error\n" + ex.Message);
             }
+        }
+
+        // Kept apart so that a runtime without the setter fails only here, inside Start's try.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetPolicyVersion(ServiceMetadataBehavior smb)
+        {
+            smb.MetadataExporter.PolicyVersion = System.ServiceModel.Description.PolicyVersion.Policy15;
         }
 
         public void Stop()

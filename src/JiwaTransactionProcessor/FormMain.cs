@@ -16,15 +16,13 @@ namespace JiwaTransactionProcessor
         private JiwaTP jiwa;
         private ServiceManager service;
         private readonly UserSettings userSettings = new UserSettings();
-        private readonly TextBox status = new TextBox();
+        private readonly Label status = new Label();
 
         public FormMain()
         {
             Text = AppInfo.Product + " " + AppInfo.Version;
             ClientSize = new Size(560, 140);
             status.Dock = DockStyle.Fill;
-            status.Multiline = true;
-            status.ReadOnly = true;
             Controls.Add(status);
         }
 

@@ -11,6 +11,21 @@ namespace JiwaTransactionProcessor.Tests
     public class ServiceTests
     {
         [Fact]
+        public void MainWindowLogsOnAndServesUntilClosed()
+        {
+            var address = new Uri("http://" + Environment.MachineName + ":23642/JiwaTransactionProcessor").ToString();
+            var form = new FormMain();
+            form.Show();
+            Assert.Equal("Service running at " + address, form.Controls[0].Text);
+            var factory = new ChannelFactory<IJiwaTransaction>(new BasicHttpBinding(), address);
+            Assert.Equal("Unknown request type: Bogus", factory.CreateChannel().ProcessRequest("Bogus", "Demo", "Admin", "B1", "[]"));
+            factory.Abort();
+            form.Close();
+            Assert.Throws<EndpointNotFoundException>(() => new ChannelFactory<IJiwaTransaction>(new BasicHttpBinding(), address)
+                .CreateChannel().ProcessRequest("Bogus", "Demo", "Admin", "B1", "[]"));
+        }
+
+        [Fact]
         public void SoapClientGetsEmptyReplyOrTheErrorMessage()
         {
             var company = new DemoCompany();
@@ -34,6 +49,7 @@ namespace JiwaTransactionProcessor.Tests
             Assert.Contains("REQUEST: PutAway Order: " + order + " User: Admin" + Environment.NewLine +
                 "id: 0,item: 1001,location: Stores/Main:A2,dst.loc.: Stores/Main:B2,qty: 3,created: " + default(DateTime) + Environment.NewLine,
                 File.ReadAllText(AppSettings.TransactionDataFile));
+            Assert.Contains("REQUEST: PutAway Order: " + order, File.ReadAllText(AppSettings.LogFileName));
         }
 
         [Fact]

@@ -166,7 +166,7 @@ namespace JiwaTransactionProcessor.Config
         const string _Server = @".\sqlexpress";
 
         /// <summary>
-        /// Opening the settings creates the config file if it does not exist yet.
+        /// A missing config file is not an error: every value then takes its default.
         /// </summary>
         public AppSettings()
             : base("Server",new IniFileLight(ConfigFileName))

@@ -154,7 +154,6 @@ namespace JiwaFinancials.Jiwa.JiwaApplication.BusinessLogic
         {
             foreach (var row in Manager.Instance.Table(table).Where(t => (string)t["RecID"] == RecID).ToList())
                 row.Remove();
-            Manager.Instance.SaveCompany();
         }
 
         private void Load(JToken row)

@@ -39,6 +39,7 @@ namespace JiwaFinancials.Jiwa.JiwaStockTransfer
         public void Delete()
         {
             Remove();
+            Manager.Instance.SaveCompany();
             CreateNew();
         }
     }

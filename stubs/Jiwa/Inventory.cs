@@ -54,10 +54,7 @@ namespace JiwaFinancials.Jiwa.JiwaInventory
         public void Read(bool Refresh, LogicalWarehouse LogicalWarehouse)
         {
             Clear();
-            AddRange(Manager.Instance.Table("SOH")
-                .Where(t => (string)t["InventoryID"] == inventory.InventoryID &&
-                            (LogicalWarehouse == null || (string)t["LogicalWarehouse"]["IN_LogicalID"] == LogicalWarehouse.IN_LogicalID))
-                .Select(t => t.ToObject<SOH>(Manager.Serializer)));
+            AddRange(Manager.Instance.Lots(inventory.InventoryID, LogicalWarehouse).Select(t => t.ToObject<SOH>(Manager.Serializer)));
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the ERP's business-logic API (JiwaFinancials.Jiwa.*), which can't be had here.
 // It keeps one company in a JSON file and offers only the members that the processor calls.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JiwaFinancials.Jiwa.JiwaApplication.BusinessLogic;
@@ -94,6 +95,15 @@ namespace JiwaFinancials.Jiwa.JiwaApplication
             if (row == null)
                 throw new Exception(what + " " + value + " not found.");
             return row;
+        }
+
+        /// <summary>
+        /// The item's stock lots in the logical warehouse, or in all warehouses when it is null.
+        /// </summary>
+        internal IEnumerable<JToken> Lots(string inventoryID, LogicalWarehouse logicalWarehouse)
+        {
+            return Table("SOH").Where(t => (string)t["InventoryID"] == inventoryID &&
+                (logicalWarehouse == null || (string)t["LogicalWarehouse"]["IN_LogicalID"] == logicalWarehouse.IN_LogicalID));
         }
 
         internal void SaveCompany()

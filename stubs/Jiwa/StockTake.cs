@@ -55,10 +55,8 @@ namespace JiwaFinancials.Jiwa.JiwaStockTake
                     StandardCost = (decimal)item["StandardCost"],
                     LastCost = (decimal)item["LastCost"]
                 };
-                var lots = Manager.Instance.Table("SOH").Where(t =>
-                    (string)t["InventoryID"] == (string)item["RecID"] &&
-                    (string)t["LogicalWarehouse"]["IN_LogicalID"] == LogicalWarehouseResidingIn.IN_LogicalID &&
-                    InRange(t["BinLocation"]["Description"], FromBin, ToBin));
+                var lots = Manager.Instance.Lots((string)item["RecID"], LogicalWarehouseResidingIn)
+                    .Where(t => InRange(t["BinLocation"]["Description"], FromBin, ToBin));
                 foreach (var lot in lots)
                 {
                     line.LineDetails.Add(new LineDetail

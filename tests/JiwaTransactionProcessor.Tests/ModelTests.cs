@@ -23,6 +23,8 @@ namespace JiwaTransactionProcessor.Tests
             Assert.True(line.IsSameWarehouse("Stores/Main"));
             Assert.False(line.IsSameWarehouse("Stores/Mains:A1"));
             Assert.False(line.IsSameWarehouse("Stores/Back:A1"));
+            Assert.True(new LineTransaction { Location = "Stores/Main" }.IsSameWarehouse("Stores/Main"));
+            Assert.False(new LineTransaction { Location = "Stores/Main" }.IsSameWarehouse("Stores/Back"));
         }
 
         [Fact]

@@ -56,14 +56,16 @@ namespace DrateVex.Model
         }
         
         /// <summary>
-        /// True only when both strings have the same site text before their first colon. A w with
-        /// no colon counts as all site. Example: "A/B:01" and "A/B:02" match; "A/B:01" and
+        /// True only when both strings have the same site text before their first colon. A location
+        /// or w with no colon counts as all site. Example: "A/B:01" and "A/B:02" match; "A/B:01" and
         /// "A/BC:01" do not, because the prefix lengths differ.
         /// </summary>
         public static bool IsSameWarehouse(this IItemLocation loc, string w)
         {
             var i = loc.Location.IndexOf(LOCATION_SEPARATOR);
             var j = w.IndexOf(LOCATION_SEPARATOR);
+            if (i == -1)
+                i = loc.Location.Length;
             if (j == -1)
                 j = w.Length;
             // If the prefix lengths differ the sites cannot be equal, so the character comparison

@@ -59,7 +59,7 @@ namespace JiwaTransactionProcessor
                         string warehouse = site.Split('/')[0];
 
                         if(lt.BaseQty == 0)
-                            break;
+                            continue;
 
                         List<SOH> inv_list = this.GetInventory(lt, in_bl, app.CurrentLogicalWarehouse, bin);
 
@@ -122,9 +122,8 @@ namespace JiwaTransactionProcessor
                         }
                     }
 
-                    // Delivered is set to the full ordered quantity, not to the sum of the picked
-                    // transactions.
-                    line.ReAdjustDelivered(line.QuantityOrdered, false);
+                    // Delivered is set to what the line's details hold, the quantity picked.
+                    line.ReAdjustDelivered(line.LineDetails.Sum(d => d.Quantity), false);
 
                     line.Picked = true;
                 }

@@ -15,7 +15,7 @@ namespace JiwaTransactionProcessor
     {
         /// <summary>
         /// Builds one stock transfer per site, grouping lines by the site part of Location. The
-        /// transfer is saved only after all groups are built, and any shortfall throws before
+        /// transfers are saved only after all groups are built, and any shortfall throws before
         /// anything is saved.
         /// </summary>
         public void Process(string company, string user, string reference, IList<LineTransaction> lines)
@@ -24,7 +24,7 @@ namespace JiwaTransactionProcessor
             // drawing on the same stock cannot over-allocate it.
             var tobeAllocatedQty = new Dictionary<string, decimal>();
             var inventory = app.BusinessLogicFactory.CreateBusinessLogic<JiwaFinancials.Jiwa.JiwaInventory.Inventory>();
-            var stockTransfer = app.BusinessLogicFactory.CreateBusinessLogic<JiwaFinancials.Jiwa.JiwaStockTransfer.StockTransfer>();
+            var stockTransfers = new List<JiwaFinancials.Jiwa.JiwaStockTransfer.StockTransfer>();
             foreach (var locLines in lines.GroupBy(t =>
             {
                 return LocationHelper.ExtractSite(t.Location);
@@ -36,6 +36,8 @@ namespace JiwaTransactionProcessor
                 JiwaFinancials.Jiwa.JiwaApplication.Inventory.Warehouse.PhysicalWarehouse phy = null;
                 FindLocation(warehouseCode, ref wlh, ref phy, ref logicalWh);
                 app.CurrentLogicalWarehouse = wlh;
+                var stockTransfer = app.BusinessLogicFactory.CreateBusinessLogic<JiwaFinancials.Jiwa.JiwaStockTransfer.StockTransfer>();
+                stockTransfers.Add(stockTransfer);
                 stockTransfer.CreateNew();
                 stockTransfer.TransferDate = app.SysDateTime;
                 stockTransfer.Reference = reference;
@@ -110,9 +112,12 @@ namespace JiwaTransactionProcessor
                 }
             }
 
-            stockTransfer.Save();
-            stockTransfer.Read(stockTransfer.RecID);
-            stockTransfer.ActivateRecord();
+            foreach (var stockTransfer in stockTransfers)
+            {
+                stockTransfer.Save();
+                stockTransfer.Read(stockTransfer.RecID);
+                stockTransfer.ActivateRecord();
+            }
         }
     }
 }

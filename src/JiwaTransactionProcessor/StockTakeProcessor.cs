@@ -131,7 +131,7 @@ namespace JiwaTransactionProcessor
                             if (item.Key.ExpiryDate != onhand.ExpiryDate) continue;
                         }
 
-                        if (onhand.QtySOH > requiredQty)
+                        if (onhand.QtySOH >= requiredQty)
                         {
                             node = onhand;
 
@@ -155,7 +155,7 @@ namespace JiwaTransactionProcessor
 
                         node.BinLocation.ReadRecordFromDescription(app.CurrentLogicalWarehouse, currentBin);
 
-                        if (inventory.UseExpiryDate)
+                        if (inventory.UseExpiryDate && item.Key.ExpiryDate.HasValue)
                         {
                             node.ExpiryDate = item.Key.ExpiryDate.Value;
                         }

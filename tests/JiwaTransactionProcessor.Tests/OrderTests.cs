@@ -51,6 +51,20 @@ namespace JiwaTransactionProcessor.Tests
         }
 
         [Fact]
+        public void DispatchDeliversWhatItsScansPickedPastAnEmptyScan()
+        {
+            var company = new DemoCompany();
+            Assert.Equal("", company.Request("Dispatch", "100001",
+                Line("1001", "Stores/Main:A1", 0, lineSysId: "L1"),
+                Line("1001", "Stores/Main:A1", 4, lineSysId: "L1")));
+
+            var line = Order(company)["SalesOrderLines"][0];
+            Assert.Equal(new[] { "SOH1x4" }, line["LineDetails"].Select(t => (string)t["SOHID"] + "x" + (decimal)t["Quantity"]));
+            Assert.Equal(4m, (decimal)line["QuantityDelivered"]);
+            Assert.Equal(2m, (decimal)line["QuantityBackOrdered"]);
+        }
+
+        [Fact]
         public void DispatchRefusesOrdersNotInPickingAndShortStock()
         {
             var entered = new DemoCompany(c => c["SalesOrders"][0]["SalesOrderHistorys"][0]["Status"] = "Entered");

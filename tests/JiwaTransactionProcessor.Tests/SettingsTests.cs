@@ -31,6 +31,17 @@ namespace JiwaTransactionProcessor.Tests
         }
 
         [Fact]
+        public void IniLightSavesEverySectionUnderItsName()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+            File.WriteAllLines(file, new[] { "[Server]", "Database=Branch", "[Application]", "HideOnStartup=True" });
+            new IniLight(file).Save();
+
+            Assert.Equal(new[] { "[Server]", "database=Branch", "[Application]", "hideonstartup=True" }, File.ReadAllLines(file));
+            Assert.Equal("True", new IniLight(file).ReadValue("Application", "HideOnStartup"));
+        }
+
+        [Fact]
         public void AppSettingsComeFromTheServerSectionOfTheConfigFile()
         {
             File.WriteAllText(AppSettings.ConfigFileName, "[Application]\nDatabase=Wrong\n[Server]\nDatabase=Branch\nUserName=Scanner\n");

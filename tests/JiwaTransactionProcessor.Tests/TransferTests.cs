@@ -82,6 +82,22 @@ namespace JiwaTransactionProcessor.Tests
         }
 
         [Fact]
+        public void PutAwaySavesOneTransferForEachSite()
+        {
+            var company = new DemoCompany(c =>
+            {
+                ((JArray)c["PhysicalWarehouses"][0]["LogicalWarehouseCollection"]).Add(JObject.Parse("{'IN_LogicalID':'LW02','Description':'Returns','BinLocations':['R1','R2']}"));
+                ((JArray)c["SOH"]).Add(JObject.Parse("{'RecID':'SOH7','InventoryID':'INV1001','LogicalWarehouse':{'IN_LogicalID':'LW02'},'BinLocation':{'Description':'R1'},'SerialNo':'','QuantityLeft':2}"));
+            });
+            Assert.Equal("", company.Request("PutAway", "P1",
+                Line("1001", "Stores/Main:A2", 3, "Stores/Main:B2"),
+                Line("1001", "Returns/Main:R1", 2, "Returns/Main:R2")));
+            var transfers = company.Saved["StockTransfers"];
+            Assert.Equal(new[] { "SOH3x3", "SOH7x2" }, transfers.SelectMany(Drawn));
+            Assert.All(transfers, t => Assert.True((bool)t["Activated"]));
+        }
+
+        [Fact]
         public void StockAdjustBringsInAndWritesOffThroughExternal()
         {
             var company = new DemoCompany();

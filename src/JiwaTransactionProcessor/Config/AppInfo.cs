@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace JiwaTransactionProcessor.Config
 {
@@ -45,7 +46,12 @@ namespace JiwaTransactionProcessor.Config
         {
             get
             {
-                return Assembly.GetEntryAssembly().GetType().GUID.ToString();
+                object[] attributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(GuidAttribute), false);
+                if (attributes.Length == 0)
+                {
+                    return "";
+                }
+                return ((GuidAttribute)attributes[0]).Value;
             }
         }
 

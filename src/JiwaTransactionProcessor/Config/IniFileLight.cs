@@ -118,9 +118,9 @@ namespace JiwaTransactionProcessor.Config
                         var i = line.IndexOf(EqualitySign);
                         var p = i;
 
-                        // Needs a non-empty name and at least one character after '=': "a=" and
-                        // "=b" are not read as pairs and fall through to the section check.
-                        if (i > 0 && p < line.Length - 1)
+                        // Needs a non-empty name: "a=" is read as an empty value, while "=b" is not
+                        // read as a pair and falls through to the section check.
+                        if (i > 0)
                         {
                             var name = line.Substring(0, p).TrimEnd();
                             var val = line.Substring(p + 1, line.Length - p - 1).TrimStart();

@@ -68,6 +68,7 @@ namespace JiwaTransactionProcessor.Config
 
         #region Members and constructor ---------------------
         private List<StringDictionary> _keyvaluepair = new List<StringDictionary>();
+        private List<string> _sectionnames = new List<string>();   // Name of each dictionary, by index
         private string _iFile = "";                     // Path to the IniFile
 
         /// <summary>
@@ -131,6 +132,7 @@ namespace JiwaTransactionProcessor.Config
                     {
                         var section = line.Substring(1, line.Length - 2);
                         _keyvaluepair.Add(new StringDictionary());
+                        _sectionnames.Add(section);
                         continue;
                     }                        
                     else if (line.Contains("="))
@@ -140,7 +142,10 @@ namespace JiwaTransactionProcessor.Config
                         var splat = line.Split(new[] { '=' }, 2);
                         // Keys that appear before any header go into an implicit first section.
                         if (_keyvaluepair.Count == 0)
+                        {
                             _keyvaluepair.Add(new StringDictionary());
+                            _sectionnames.Add("");
+                        }
                         // StringDictionary.Add throws on a duplicate key within the same section.
                         // StringDictionary also treats keys case-insensitively.
                         _keyvaluepair.Last().Add(splat[0], splat[1]);
@@ -171,6 +176,7 @@ namespace JiwaTransactionProcessor.Config
             {
                 sec = new StringDictionary();
                 _keyvaluepair.Add(sec);
+                _sectionnames.Add(section);
             }
             if (sec.ContainsKey(name))
             {                
@@ -184,11 +190,12 @@ namespace JiwaTransactionProcessor.Config
         {
             using (var writer = new IniWriter(_iFile))
             {
-                writeSection(writer, 
-                    new DictionaryEntry (
-                        _keyvaluepair.First().Keys.Cast<string>().First(), 
-                        _keyvaluepair.First())
-                    );
+                for (var i = 0; i < _keyvaluepair.Count; i++)
+                    writeSection(writer, 
+                        new DictionaryEntry (
+                            _sectionnames[i], 
+                            _keyvaluepair[i])
+                        );
             }                   
         }
     }

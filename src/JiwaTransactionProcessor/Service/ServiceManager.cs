@@ -69,6 +69,8 @@ namespace JiwaTransactionProcessor.Service
             {
                 log.Error("Could not initialise service.", ex);
 
+                if (_serviceHost != null) _serviceHost.Abort();
+
                 throw new Exception("Could not initialise service. Error\n" + ex.Message);
             }
         }
@@ -87,6 +89,8 @@ namespace JiwaTransactionProcessor.Service
                 log.Info("Stopping service...");
 
                 _serviceHost.Close();
+
+                Started = false;
             }
         }
     }

@@ -63,7 +63,7 @@ namespace JiwaTransactionProcessor
 
                         List<SOH> inv_list = this.GetInventory(lt, in_bl, app.CurrentLogicalWarehouse, bin);
 
-                        decimal to_be_booked_in = (decimal)lt.BaseQty;
+                        decimal to_be_picked = (decimal)lt.BaseQty;
 
                         foreach (SOH soh_obj in inv_list)
                         {
@@ -79,7 +79,7 @@ namespace JiwaTransactionProcessor
                             // Takes the smaller of what this lot still has after earlier picks in
                             // this call and what is still needed. For example, with 10 left, 4
                             // already taken and 8 needed, 6 is drawn.
-                            decimal to_action = (soh_obj.QuantityLeft - already_picked >= to_be_booked_in ? to_be_booked_in : soh_obj.QuantityLeft - already_picked);
+                            decimal to_action = (soh_obj.QuantityLeft - already_picked >= to_be_picked ? to_be_picked : soh_obj.QuantityLeft - already_picked);
 
                             // A lot that is already used up adds no detail row.
                             if(to_action == 0)
@@ -108,17 +108,17 @@ namespace JiwaTransactionProcessor
                                 soh_col[soh_obj.RecID] = to_action;
                             }
 
-                            to_be_booked_in -= to_action;
+                            to_be_picked -= to_action;
 
-                            if (to_be_booked_in <= 0)
+                            if (to_be_picked <= 0)
                                 break;
                         }
 
                         // Throwing here stops the whole order before Save, so no partial pick is
                         // written for any line.
-                        if (to_be_booked_in > 0)
+                        if (to_be_picked > 0)
                         {
-                            throw new Exception("Unable to allocate inventory. Not enough available inventory in the system. Missing: " + to_be_booked_in);
+                            throw new Exception("Unable to allocate inventory. Not enough available inventory in the system. Missing: " + to_be_picked);
                         }
                     }
 

@@ -22,7 +22,7 @@ namespace JiwaTransactionProcessor
         {
             // Running total already taken from each SOH record across all lines, so two lines
             // drawing on the same stock cannot over-allocate it.
-            var tobeAllocatedQty = new Dictionary<string, decimal>();
+            var allocatedQty = new Dictionary<string, decimal>();
             var inventory = app.BusinessLogicFactory.CreateBusinessLogic<JiwaFinancials.Jiwa.JiwaInventory.Inventory>();
             var stockTransfers = new List<JiwaFinancials.Jiwa.JiwaStockTransfer.StockTransfer>();
             foreach (var locLines in lines.GroupBy(t =>
@@ -31,10 +31,10 @@ namespace JiwaTransactionProcessor
             }))
             {
                 var warehouseCode = locLines.Key;
-                var logicalWh = "";
+                var siteBin = "";
                 JiwaFinancials.Jiwa.JiwaApplication.Inventory.Warehouse.LogicalWarehouse wlh = null;
                 JiwaFinancials.Jiwa.JiwaApplication.Inventory.Warehouse.PhysicalWarehouse phy = null;
-                FindLocation(warehouseCode, ref wlh, ref phy, ref logicalWh);
+                FindLocation(warehouseCode, ref wlh, ref phy, ref siteBin);
                 app.CurrentLogicalWarehouse = wlh;
                 var stockTransfer = app.BusinessLogicFactory.CreateBusinessLogic<JiwaFinancials.Jiwa.JiwaStockTransfer.StockTransfer>();
                 stockTransfers.Add(stockTransfer);
@@ -49,13 +49,13 @@ namespace JiwaTransactionProcessor
                     decimal qty = (decimal)locLine.BaseQty;
                     foreach (var soh in sohList)
                     {
-                        var toBeAllocated = 0m;
-                        if (tobeAllocatedQty.ContainsKey(soh.RecID))
-                            toBeAllocated = tobeAllocatedQty[soh.RecID];
+                        var alreadyAllocated = 0m;
+                        if (allocatedQty.ContainsKey(soh.RecID))
+                            alreadyAllocated = allocatedQty[soh.RecID];
                         // Takes the smaller of what is still needed and what is left in the
                         // record. Example: QuantityLeft 10, already taken 7, need 5 → 3 is
                         // allocated and 2 is still needed.
-                        var allocated = ((soh.QuantityLeft - toBeAllocated) >= qty) ? qty : (soh.QuantityLeft - toBeAllocated);
+                        var allocated = ((soh.QuantityLeft - alreadyAllocated) >= qty) ? qty : (soh.QuantityLeft - alreadyAllocated);
                         if (allocated == 0)
                             continue;
                         JiwaFinancials.Jiwa.JiwaStockTransfer.Line line = new JiwaFinancials.Jiwa.JiwaStockTransfer.Line();
@@ -96,10 +96,10 @@ namespace JiwaTransactionProcessor
                         line.ToInventory.LCostSpecified = true;
                         stockTransfer.Lines.Add(line);
 
-                        if (tobeAllocatedQty.ContainsKey(soh.RecID))
-                            tobeAllocatedQty[soh.RecID] += allocated;
+                        if (allocatedQty.ContainsKey(soh.RecID))
+                            allocatedQty[soh.RecID] += allocated;
                         else
-                            tobeAllocatedQty[soh.RecID] = allocated;
+                            allocatedQty[soh.RecID] = allocated;
                         // Leftover quantity moves on to the next SOH record.
                         qty -= allocated;
                         if (qty <= 0)

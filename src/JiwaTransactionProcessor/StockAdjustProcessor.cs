@@ -21,15 +21,15 @@ namespace JiwaTransactionProcessor
 
             foreach (var items in lines.GroupBy(t => new { Warehouse = global::DrateVex.Model.LocationHelper.ExtractSite(t.Location), t.ItemCode}))
             {
-                string transferDest = items.Key.Warehouse;
+                string warehouseCode = items.Key.Warehouse;
 
-                string transferSource = "";
+                string siteBin = "";
          
                 LogicalWarehouse lFromWarehouse = null;
 
                 PhysicalWarehouse pFromWarehouse = null;
 
-                FindLocation(transferDest, ref lFromWarehouse, ref pFromWarehouse, ref transferSource);
+                FindLocation(warehouseCode, ref lFromWarehouse, ref pFromWarehouse, ref siteBin);
                 
 
                 app.CurrentLogicalWarehouse = lFromWarehouse;

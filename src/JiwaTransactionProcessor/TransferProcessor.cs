@@ -21,15 +21,15 @@ namespace JiwaTransactionProcessor
 
             foreach (var items in lines.GroupBy(t => global::DrateVex.Model.LocationHelper.ExtractSite(t.Location)))
             {
-                string transferDest = items.Key;
+                string warehouseCode = items.Key;
 
-                string transferSource = "";
+                string siteBin = "";
          
                 LogicalWarehouse lFromWarehouse = null;
 
                 PhysicalWarehouse pFromWarehouse = null;
 
-                FindLocation(transferDest, ref lFromWarehouse, ref pFromWarehouse, ref transferSource);
+                FindLocation(warehouseCode, ref lFromWarehouse, ref pFromWarehouse, ref siteBin);
 
                 app.CurrentLogicalWarehouse = lFromWarehouse;
 

@@ -52,12 +52,12 @@ namespace JiwaTransactionProcessor.Config
         /// Returns null when either the section or the key is absent, so callers cannot tell a
         /// missing key from a missing section.
         /// </summary>
-        public string ReadValue(string section, string val)
+        public string ReadValue(string section, string key)
         {
             lock (_sections)
             {
                 return Sections.ContainsKey(section) == false ? null :
-                    Sections[section].ContainsKey(val) ? Sections[section][val] : null;
+                    Sections[section].ContainsKey(key) ? Sections[section][key] : null;
             }
         }
 

@@ -52,11 +52,7 @@ namespace JiwaTransactionProcessor
 
                     foreach (DrateVex.LineTransaction lt in lts)
                     {
-                        string site = global::DrateVex.Model.LocationHelper.ExtractSite(lt.Location);
-
                         string bin = global::DrateVex.Model.LocationHelper.ExtractBin(lt.Location);
-
-                        string warehouse = site.Split('/')[0];
 
                         if(lt.BaseQty == 0)
                             continue;
@@ -67,7 +63,7 @@ namespace JiwaTransactionProcessor
 
                         foreach (SOH soh_obj in inv_list)
                         {
-                            decimal already_picked = new decimal(0);
+                            decimal already_picked = 0;
 
                             // Earlier transactions, including those on other order lines, may
                             // already have drawn from this record.

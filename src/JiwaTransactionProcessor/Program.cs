@@ -98,8 +98,7 @@ namespace JiwaTransactionProcessor
                     return null;
             }
 
-            Assembly loadedSystemAssembly = Assembly.LoadFrom(assemblyPath);
-            return loadedSystemAssembly;
+            return Assembly.LoadFrom(assemblyPath);
         }
     }
 }

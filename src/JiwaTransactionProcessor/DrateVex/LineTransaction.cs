@@ -50,27 +50,27 @@ namespace JiwaTransactionProcessor.DrateVex
         {
             var b = new StringBuilder();
             b.Append("id: " + SysId.ToString());
-            if (!String.IsNullOrEmpty(OrderSysId)) b.Append(",oid: " + OrderSysId.ToString());
-            if (!String.IsNullOrEmpty(LineSysId)) b.Append(",lid: " + LineSysId.ToString());
-            if (!String.IsNullOrEmpty(Carton)) b.Append(",carton: " + Carton.ToString());
-            if (!String.IsNullOrEmpty(ItemCode)) b.Append(",item: " + ItemCode.ToString());
-            if (!String.IsNullOrEmpty(Location)) b.Append(",location: " + Location.ToString());
-            if (!String.IsNullOrEmpty(DestinationLocation)) b.Append(",dst.loc.: " + DestinationLocation.ToString());
+            if (!String.IsNullOrEmpty(OrderSysId)) b.Append(",oid: " + OrderSysId);
+            if (!String.IsNullOrEmpty(LineSysId)) b.Append(",lid: " + LineSysId);
+            if (!String.IsNullOrEmpty(Carton)) b.Append(",carton: " + Carton);
+            if (!String.IsNullOrEmpty(ItemCode)) b.Append(",item: " + ItemCode);
+            if (!String.IsNullOrEmpty(Location)) b.Append(",location: " + Location);
+            if (!String.IsNullOrEmpty(DestinationLocation)) b.Append(",dst.loc.: " + DestinationLocation);
             // Quantity is printed even when zero, so a zero-quantity pick still shows up in the
             // log.
             b.Append(",qty: " + BaseQty.ToString());
-            if (!String.IsNullOrEmpty(Unit)) b.Append(",unit: " + Unit.ToString());
-            if (!String.IsNullOrEmpty(SerialNo)) b.Append(",serial: " + SerialNo.ToString());
-            if (!String.IsNullOrEmpty(BatchNo)) b.Append(",batch: " + BatchNo.ToString());
+            if (!String.IsNullOrEmpty(Unit)) b.Append(",unit: " + Unit);
+            if (!String.IsNullOrEmpty(SerialNo)) b.Append(",serial: " + SerialNo);
+            if (!String.IsNullOrEmpty(BatchNo)) b.Append(",batch: " + BatchNo);
             // ExpiryDate is nullable, so it is tested against null rather than with IsNullOrEmpty.
             if (ExpiryDate != null) b.Append(",exp: " + ExpiryDate.ToString());
-            if (!String.IsNullOrEmpty(Colour)) b.Append(",colour: " + Colour.ToString());
-            if (!String.IsNullOrEmpty(Grade)) b.Append(",grade: " + Grade.ToString());
-            if (!String.IsNullOrEmpty(Size)) b.Append(",size: " + Size.ToString());
-            if (!String.IsNullOrEmpty(RevisionNo)) b.Append(",revision: " + RevisionNo.ToString());
-            if (!String.IsNullOrEmpty(Operator)) b.Append(",user: " + Operator.ToString());            
-            if (!String.IsNullOrEmpty(DeviceId)) b.Append(",device: " + DeviceId.ToString());
-            if (!String.IsNullOrEmpty(PickEntryType)) b.Append(",entry: " + PickEntryType.ToString());
+            if (!String.IsNullOrEmpty(Colour)) b.Append(",colour: " + Colour);
+            if (!String.IsNullOrEmpty(Grade)) b.Append(",grade: " + Grade);
+            if (!String.IsNullOrEmpty(Size)) b.Append(",size: " + Size);
+            if (!String.IsNullOrEmpty(RevisionNo)) b.Append(",revision: " + RevisionNo);
+            if (!String.IsNullOrEmpty(Operator)) b.Append(",user: " + Operator);            
+            if (!String.IsNullOrEmpty(DeviceId)) b.Append(",device: " + DeviceId);
+            if (!String.IsNullOrEmpty(PickEntryType)) b.Append(",entry: " + PickEntryType);
             b.Append(",created: " + PickDate.ToString());
             return b.ToString();
         }

@@ -42,14 +42,12 @@ namespace JiwaTransactionProcessor
             using (var mutex = new Mutex(false, Config.AppInfo.AppId + Config.AppInfo.Product))
             {
                 if (!mutex.WaitOne(0, false))
-                    return; //another app alreday runn`ing
+                    return; //another app already running
 
-                #pragma warning disable 0168
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
                 var currentDomain = AppDomain.CurrentDomain;
-                #pragma warning disable 420
                 // Must be hooked before FormMain is created so that Jiwa assemblies can be found
                 // when the form first uses them.
                 currentDomain.AssemblyResolve += LoadJiwa;
